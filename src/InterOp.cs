@@ -64,6 +64,9 @@ namespace OC_Tool_Sidebar_Gadget
 		}
         public void ConnectShMem()
 		{
+			// Releases the previous view and handle first, so connecting again does not leak them.
+			UnmapViewOfFile(m_mem);
+			CloseHandle(m_handle);
 			StringBuilder sbName = new StringBuilder("OCToolShMem");
 			m_handle = OpenFileMapping(FILE_MAP_READ, false, sbName);
 			// Maps exactly the size of the packed layout below; the struct must match the tool's
