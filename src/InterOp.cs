@@ -67,8 +67,7 @@ namespace OC_Tool_Sidebar_Gadget
 			// Releases the previous view and handle first, so connecting again does not leak them.
 			UnmapViewOfFile(m_mem);
 			CloseHandle(m_handle);
-			StringBuilder sbName = new StringBuilder("OCToolShMem");
-			m_handle = OpenFileMapping(FILE_MAP_READ, false, sbName);
+			m_handle = OpenFileMapping(FILE_MAP_READ, false, new StringBuilder("OCToolShMem"));
 			// Maps exactly the size of the packed layout below; the struct must match the tool's
 			// layout byte for byte.
 			m_mem = MapViewOfFile(m_handle, FILE_MAP_READ, 0, 0, Marshal.SizeOf(typeof(OCToolSharedMem)));
