@@ -87,7 +87,7 @@ namespace OC_Tool_Sidebar_Gadget
         public String GetName(int index)
         {
 			// Index is not checked against count, so callers must keep it below GetCount().
-			return m_shMem.sensors[index].name.ToString();
+			return m_shMem.sensors[index].name;
         }
 
 		public uint GetCount()
